@@ -630,6 +630,9 @@ namespace Cyriza
                 case TimeUnits.sec:
                     return (ulong)(scaledValue * 1e+6);
 
+                case TimeUnits.us:
+                    return (ulong)scaledValue;
+
                 case TimeUnits.ms:
                 default:
                     return (ulong)(scaledValue * 1e+3);
