@@ -4,6 +4,10 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
+using System.IO;
+using System.Text;
+using CyrizaDataTypes;
+using NativeInterop;
 
 namespace Cyriza
 {
@@ -214,8 +218,9 @@ namespace Cyriza
 
             // The scan relies on the sorted order and includes both ends of the range. With 10,
             // 20, 30 and a range of 15..25, the start index is 1, the stop index is 1 (30 > 25),
-            // and one marker is returned.
-            int startIndex = this.ActiveEventMarkers.Count - 1;
+            // and one marker is returned. When every marker lies before the range the start index
+            // stays at Count and the range is empty.
+            int startIndex = this.ActiveEventMarkers.Count;
             for (int i = 0; i < this.ActiveEventMarkers.Count; i++)
             {
                 if (this.ActiveEventMarkers[i].EventMarkerTimestamp >= startTimestamp)
@@ -261,7 +266,7 @@ namespace Cyriza
 
             // Same inclusive scan as GetEventMarkersBetweenTimestamps, applied to this file's own
             // sorted list.
-            int startIndex = allEvents.Count - 1;
+            int startIndex = allEvents.Count;
             for (int i = 0; i < allEvents.Count; i++)
             {
                 if (allEvents[i].EventMarkerTimestamp >= startTimestamp)
@@ -315,6 +320,96 @@ namespace Cyriza
                 {
                     this.OnEventMarkerRemoved(markerToRemove);
                 }
+
+                // The current marker and its neighbours are chosen again from the markers left,
+                // and every display rebuilds its markers without the file's.
+                bool wasCurrentInFile = this.mCurrentEventMarker != null && this.mCurrentEventMarker.EventFilePath.Equals(eventFilePath);
+                this.SetCurrentEventMarker(wasCurrentInFile ? null : this.mCurrentEventMarker);
+                this.RefreshAllEventMarkers();
+            }
+        }
+
+        /// <summary>
+        /// Opens an event file through the DataSourceManager and adds a marker for each of its
+        /// event records, with the record's timestamp, TTL and text.
+        /// </summary>
+        /// <param name="eventFilePath"> The event file to read </param>
+        /// <returns> False when the file is already open or cannot be opened; the reason for the
+        /// latter is in the DataSourceManager's LastErrorMessage </returns>
+        public bool AddEventMarkersFromEventFile(string eventFilePath)
+        {
+            if (this.mOpenedEventFiles.Contains(eventFilePath))
+            {
+                return false;
+            }
+
+            IDataSourceInfo eventFileDataSource = this.mDataSourceManager.OpenDataSource(eventFilePath);
+            if (eventFileDataSource == null)
+            {
+                return false;
+            }
+
+            // The records are in time order, so the file's list is sorted as it is filled.
+            List<NeuraviewEventMarker> eventFileEvents = new List<NeuraviewEventMarker>();
+            ulong recordCount = eventFileDataSource.GetRecordCount();
+            if (recordCount > 0)
+            {
+                foreach (Dictionary<string, string> record in eventFileDataSource.GetRecordsBetweenIndices(0, recordCount - 1, null))
+                {
+                    NeuraviewEventMarker eventMarker = new NeuraviewEventMarker();
+                    eventMarker.EventMarkerTimestamp = ulong.Parse(record["qwTimestamp"]);
+                    eventMarker.EventMarkerTTL = ushort.Parse(record["nttl"]);
+                    eventMarker.EventMarkerText = record["EventString"];
+                    eventMarker.EventFilePath = eventFilePath;
+                    eventFileEvents.Add(eventMarker);
+                    this.AddEventMarkerToManager(eventMarker, false);
+                }
+            }
+
+            this.mOpenedEventFileDataSources.Add(eventFilePath, eventFileDataSource);
+            this.mOpenedEventFileEvents.Add(eventFilePath, eventFileEvents);
+            this.mOpenedEventFiles.Add(eventFilePath);
+            this.HasOpenedEventFiles = true;
+
+            // One refresh instead of an added event per marker.
+            this.RefreshAllEventMarkers();
+            return true;
+        }
+
+        /// <summary>
+        /// Saves all event markers, in time order, as an event file the program can open again.
+        /// </summary>
+        /// <param name="eventFilePath"> The file to write; an existing file is replaced </param>
+        public unsafe void SaveEventMarkers(string eventFilePath)
+        {
+            List<NeuraviewEventMarker> eventMarkers = this.ActiveEventMarkers;
+            EventRec* eventRecs = (EventRec*)NativeMethods.@new(sizeof(EventRec) * (long)NUM_RECS_PER_WRITE);
+            try
+            {
+                using (FileStream stream = new FileStream(eventFilePath, FileMode.Create, FileAccess.Write))
+                {
+                    byte[] header = Encoding.ASCII.GetBytes("-EndHeader\n");
+                    stream.Write(header, 0, header.Length);
+
+                    // Markers are written NUM_RECS_PER_WRITE records at a time.
+                    for (int written = 0; written < eventMarkers.Count; )
+                    {
+                        int count = Math.Min((int)NUM_RECS_PER_WRITE, eventMarkers.Count - written);
+                        for (int i = 0; i < count; i++)
+                        {
+                            NeuraviewEventMarker eventMarker = eventMarkers[written + i];
+                            eventRecs[i].qwTimeStamp = eventMarker.EventMarkerTimestamp;
+                            eventRecs[i].nttl = eventMarker.EventMarkerTTL;
+                            NativeMethods.SetEventString(&eventRecs[i], eventMarker.EventMarkerText);
+                        }
+                        NativeMethods.WriteRecords(stream, eventRecs, (long)count * sizeof(EventRec));
+                        written += count;
+                    }
+                }
+            }
+            finally
+            {
+                NativeMethods.delete(eventRecs);
             }
         }
 
