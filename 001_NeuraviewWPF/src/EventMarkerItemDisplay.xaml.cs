@@ -6,9 +6,6 @@ using System.Net.Configuration;
 using System.Windows;
 using System.Windows.Controls;
 
-using CyrizaDataStruct;
-using CyrizaDataStruct.DataTypes;
-using CyrizaDataStruct.MacroSupport;
 
 namespace NeuraviewWPF
 {

@@ -1,4 +1,3 @@
-using NeuraviewCore;
 using CyrizaWPF.Controls;
 
 namespace Cyriza
