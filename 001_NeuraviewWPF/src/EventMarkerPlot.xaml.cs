@@ -29,7 +29,7 @@ namespace NeuraviewWPF
         private const double MARKER_BUTTON_HALF_WIDTH = 8;
 
         private string _eventFileName = "";
-        private NeuraviewEventMarkerManager _eventMarkerManager = null;
+        private readonly EventMarkerDisplayUpdater _eventMarkerDisplayUpdater;
         private ulong _startTimestamp = 0;
         private ulong _endTimestamp = 0;
 
@@ -48,6 +48,7 @@ namespace NeuraviewWPF
         public EventMarkerPlot()
         {
             InitializeComponent();
+            _eventMarkerDisplayUpdater = new EventMarkerDisplayUpdater(Dispatcher, RefreshEventMarkers);
         }
 
         #region Properties
@@ -75,24 +76,8 @@ namespace NeuraviewWPF
         /// </summary>
         public NeuraviewEventMarkerManager EventMarkerManager
         {
-            get { return _eventMarkerManager; }
-            set
-            {
-                if (_eventMarkerManager != null)
-                {
-                    _eventMarkerManager.OnEventMarkerAdded -= EventMarkerManager_OnEventMarkerAdded;
-                    _eventMarkerManager.OnEventMarkerRemoved -= EventMarkerManager_OnEventMarkerRemoved;
-                    _eventMarkerManager.RefreshDisplayedEventMarkers -= EventMarkerManager_RefreshDisplayedEventMarkers;
-                }
-                _eventMarkerManager = value;
-                if (_eventMarkerManager != null)
-                {
-                    _eventMarkerManager.OnEventMarkerAdded += EventMarkerManager_OnEventMarkerAdded;
-                    _eventMarkerManager.OnEventMarkerRemoved += EventMarkerManager_OnEventMarkerRemoved;
-                    _eventMarkerManager.RefreshDisplayedEventMarkers += EventMarkerManager_RefreshDisplayedEventMarkers;
-                }
-                RequestRefreshEventMarkers();
-            }
+            get { return _eventMarkerDisplayUpdater.EventMarkerManager; }
+            set { _eventMarkerDisplayUpdater.EventMarkerManager = value; }
         }
 
         /// <summary>
@@ -138,39 +123,16 @@ namespace NeuraviewWPF
 
         #region Event Marker Display
 
-        private void EventMarkerManager_OnEventMarkerAdded(NeuraviewEventMarker newEventMarker)
-        {
-            RequestRefreshEventMarkers();
-        }
-
-        private void EventMarkerManager_OnEventMarkerRemoved(NeuraviewEventMarker removedEventMarker)
-        {
-            RequestRefreshEventMarkers();
-        }
-
-        private void EventMarkerManager_RefreshDisplayedEventMarkers(object sender, EventArgs e)
-        {
-            RequestRefreshEventMarkers();
-        }
-
-        /// <summary>
-        /// The manager's events and the plot's setup may come from another thread, so the
-        /// buttons are rebuilt on the UI thread.
-        /// </summary>
-        private void RequestRefreshEventMarkers()
-        {
-            Dispatcher.BeginInvoke(new Action(RefreshEventMarkers));
-        }
-
         private void RefreshEventMarkers()
         {
             _markerCanvas.Children.Clear();
-            if (_eventMarkerManager == null || _endTimestamp <= _startTimestamp)
+            NeuraviewEventMarkerManager eventMarkerManager = EventMarkerManager;
+            if (eventMarkerManager == null || _endTimestamp <= _startTimestamp)
             {
                 return;
             }
 
-            foreach (NeuraviewEventMarker eventMarker in _eventMarkerManager.GetEventMarkersBetweenTimestampsForFile(_eventFileName, _startTimestamp, _endTimestamp))
+            foreach (NeuraviewEventMarker eventMarker in eventMarkerManager.GetEventMarkersBetweenTimestampsForFile(_eventFileName, _startTimestamp, _endTimestamp))
             {
                 EventMarkerButton button = new EventMarkerButton(eventMarker);
                 if (eventMarker.EventMarkerBrush != null)
@@ -180,7 +142,7 @@ namespace NeuraviewWPF
                 button.Margin = new Thickness(-MARKER_BUTTON_HALF_WIDTH, 0, 0, 0);
                 button.EventMarkerButtonMoved += (sender, e) => ShowDragOffset(e.EventMarker, button, e.NewXOffset);
                 button.EventMarkerMoveComplete += (sender, e) => MoveEventMarkerByDragOffset(e.EventMarker, button, _markerCanvas.ActualWidth, _startTimestamp, _endTimestamp);
-                button.EventMarkerRemoveRequest += (sender, e) => _eventMarkerManager.RemoveEventMarker(e.EventMarker);
+                button.EventMarkerRemoveRequest += (sender, e) => eventMarkerManager.RemoveEventMarker(e.EventMarker);
                 PlaceAtEventMarkerTimestamp(button, eventMarker, _markerCanvas, this, "StartTimestamp", "EndTimestamp");
                 _markerCanvas.Children.Add(button);
             }
@@ -231,7 +193,7 @@ namespace NeuraviewWPF
 
         private void CloseButton_Click(object sender, RoutedEventArgs e)
         {
-            NeuraviewEventMarkerManager eventMarkerManager = _eventMarkerManager;
+            NeuraviewEventMarkerManager eventMarkerManager = EventMarkerManager;
             EventMarkerManager = null;
             if (eventMarkerManager != null)
             {

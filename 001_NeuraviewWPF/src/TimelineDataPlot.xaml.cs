@@ -29,7 +29,7 @@ namespace NeuraviewWPF
 
         private TimeManager _timeManager = null;
         private IDataSourceInfo _dataSource = null;
-        private NeuraviewEventMarkerManager _eventMarkerManager = null;
+        private readonly EventMarkerDisplayUpdater _eventMarkerDisplayUpdater;
 
         #endregion
 
@@ -43,6 +43,7 @@ namespace NeuraviewWPF
         public TimelineDataPlot()
         {
             InitializeComponent();
+            _eventMarkerDisplayUpdater = new EventMarkerDisplayUpdater(Dispatcher, RefreshEventMarkerBars);
         }
 
         #region Properties
@@ -91,24 +92,8 @@ namespace NeuraviewWPF
         /// </summary>
         public NeuraviewEventMarkerManager EventMarkerManager
         {
-            get { return _eventMarkerManager; }
-            set
-            {
-                if (_eventMarkerManager != null)
-                {
-                    _eventMarkerManager.OnEventMarkerAdded -= EventMarkerManager_OnEventMarkerAdded;
-                    _eventMarkerManager.OnEventMarkerRemoved -= EventMarkerManager_OnEventMarkerRemoved;
-                    _eventMarkerManager.RefreshDisplayedEventMarkers -= EventMarkerManager_RefreshDisplayedEventMarkers;
-                }
-                _eventMarkerManager = value;
-                if (_eventMarkerManager != null)
-                {
-                    _eventMarkerManager.OnEventMarkerAdded += EventMarkerManager_OnEventMarkerAdded;
-                    _eventMarkerManager.OnEventMarkerRemoved += EventMarkerManager_OnEventMarkerRemoved;
-                    _eventMarkerManager.RefreshDisplayedEventMarkers += EventMarkerManager_RefreshDisplayedEventMarkers;
-                }
-                RequestRefreshEventMarkerBars();
-            }
+            get { return _eventMarkerDisplayUpdater.EventMarkerManager; }
+            set { _eventMarkerDisplayUpdater.EventMarkerManager = value; }
         }
 
         #endregion
@@ -129,40 +114,18 @@ namespace NeuraviewWPF
             RefreshEventMarkerBars();
         }
 
-        private void EventMarkerManager_OnEventMarkerAdded(NeuraviewEventMarker newEventMarker)
-        {
-            RequestRefreshEventMarkerBars();
-        }
-
-        private void EventMarkerManager_OnEventMarkerRemoved(NeuraviewEventMarker removedEventMarker)
-        {
-            RequestRefreshEventMarkerBars();
-        }
-
-        private void EventMarkerManager_RefreshDisplayedEventMarkers(object sender, EventArgs e)
-        {
-            RequestRefreshEventMarkerBars();
-        }
-
-        /// <summary>
-        /// MainWindow hands the manager over from a task, so the bars are rebuilt on the UI thread.
-        /// </summary>
-        private void RequestRefreshEventMarkerBars()
-        {
-            Dispatcher.BeginInvoke(new Action(RefreshEventMarkerBars));
-        }
-
         private void RefreshEventMarkerBars()
         {
             _eventMarkerCanvas.Children.Clear();
-            if (_eventMarkerManager == null || _timeManager == null)
+            NeuraviewEventMarkerManager eventMarkerManager = EventMarkerManager;
+            if (eventMarkerManager == null || _timeManager == null)
             {
                 return;
             }
 
             ulong startTime = _timeManager.StartTimeWindowTimestamp;
             ulong endTime = _timeManager.EndTimeWindowTimestamp;
-            foreach (NeuraviewEventMarker eventMarker in _eventMarkerManager.GetEventMarkersBetweenTimestamps(startTime, endTime))
+            foreach (NeuraviewEventMarker eventMarker in eventMarkerManager.GetEventMarkersBetweenTimestamps(startTime, endTime))
             {
                 EventMarkerBar bar = new EventMarkerBar(eventMarker);
                 bar.BarRectangle.Width = EVENT_MARKER_BAR_WIDTH;
@@ -170,7 +133,7 @@ namespace NeuraviewWPF
                 bar.SetBinding(HeightProperty, new Binding("ActualHeight") { Source = _eventMarkerCanvas });
                 bar.EventMarkerBarMoved += (sender, e) => EventMarkerPlot.ShowDragOffset(e.EventMarker, bar, e.NewXOffset);
                 bar.EventMarkerMoveComplete += (sender, e) => EventMarkerPlot.MoveEventMarkerByDragOffset(e.EventMarker, bar, _eventMarkerCanvas.ActualWidth, startTime, endTime);
-                bar.EventMarkerRemoveRequest += (sender, e) => _eventMarkerManager.RemoveEventMarker(e.EventMarker);
+                bar.EventMarkerRemoveRequest += (sender, e) => eventMarkerManager.RemoveEventMarker(e.EventMarker);
                 EventMarkerPlot.PlaceAtEventMarkerTimestamp(bar, eventMarker, _eventMarkerCanvas, _timeManager, "StartTimeWindowTimestamp", "EndTimeWindowTimestamp");
                 _eventMarkerCanvas.Children.Add(bar);
             }
