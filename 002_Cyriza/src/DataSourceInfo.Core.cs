@@ -90,7 +90,7 @@ namespace Cyriza
                 records = new List<Dictionary<string, string>>();
             }
 
-            bool isEventSource = GetDataType() == CyrizaDataTypeManaged.CYRIZA_EVENTS || GetDataType() == CyrizaDataTypeManaged.TT_EVENTS;
+            bool isEventSource = NativeMethods.IsEventType(GetDataType());
             mThreadSafety.WaitOne();
             ulong recordCount = GetRecordCount();
             for (ulong index = startIndex; index <= endIndex && index < recordCount; index++)

@@ -199,7 +199,7 @@ namespace NativeInterop
             return -1;
         }
 
-        private static bool IsEventType(CyrizaDataTypeManaged dataType)
+        internal static bool IsEventType(CyrizaDataTypeManaged dataType)
         {
             return dataType == CyrizaDataTypeManaged.CYRIZA_EVENTS || dataType == CyrizaDataTypeManaged.TT_EVENTS;
         }
