@@ -64,6 +64,19 @@ namespace Neuraview.Tests
         }
 
         [Fact]
+        public void NextVisitsEachOfTwoMarkersWithTheSameTimestamp()
+        {
+            var markers = WithMarkers(10, 20, 20, 30);
+            var visited = new List<ulong>();
+            for (int i = 0; i < 4; i++)
+            {
+                markers.MoveToNextEventMarker();
+                visited.Add(markers.GetCurrentEventMarker().EventMarkerTimestamp);
+            }
+            Assert.Equal(new ulong[] { 10, 20, 20, 30 }, visited);
+        }
+
+        [Fact]
         public void LockedMarkersAreNotRemoved()
         {
             var markers = WithMarkers(10, 20);
@@ -91,6 +104,16 @@ namespace Neuraview.Tests
 
             Assert.Equal(expected, Times(markers.GetEventMarkersBetweenTimestamps(start, end)));
             Assert.Equal(expected, Times(markers.GetEventMarkersBetweenTimestampsForFile("", start, end)));
+        }
+
+        [Fact]
+        public void AFileMarkerDraggedPastAnotherKeepsBothInTheirRanges()
+        {
+            var markers = WithMarkers(50, 100);
+            markers.ActiveEventMarkers[0].EventMarkerTimestamp = 150;
+
+            Assert.Equal(new ulong[] { 100 }, Times(markers.GetEventMarkersBetweenTimestampsForFile("", 0, 120)));
+            Assert.Equal(new ulong[] { 150 }, Times(markers.GetEventMarkersBetweenTimestampsForFile("", 120, 200)));
         }
 
         [Fact]

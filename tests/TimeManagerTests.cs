@@ -72,6 +72,14 @@ namespace Neuraview.Tests
         }
 
         [Fact]
+        public void DataStartingAtZeroOpensWithTheDefaultWindow()
+        {
+            var tm = new TimeManager();
+            tm.SetMaximumTimeWindow(0, 10000000);
+            AssertWindow(tm, 0, 100000);
+        }
+
+        [Fact]
         public void NewDataRangeMovesTheWindowBackInsideAndRaisesTheChange()
         {
             var tm = Make(0, 100000, 10000, 12000);
@@ -106,10 +114,10 @@ namespace Neuraview.Tests
         }
 
         [Theory]
-        [InlineData(TimeUnits.Microseconds)]
-        [InlineData(TimeUnits.Milliseconds)]
-        [InlineData(TimeUnits.Seconds)]
-        [InlineData(TimeUnits.Minutes)]
+        [InlineData(TimeUnits.us)]
+        [InlineData(TimeUnits.ms)]
+        [InlineData(TimeUnits.sec)]
+        [InlineData(TimeUnits.min)]
         [InlineData(TimeUnits.hr)]
         public void ScaledValueConvertsBackToTheSameTimestampInEveryUnit(TimeUnits units)
         {

@@ -119,11 +119,12 @@ namespace NeuraviewWPF
             this.DataContext = TimeManagerObject;
 
             // The units are added in code, so the SelectedItem assigned in GoTo_Loaded must be one
-            // of these four enum values to show as selected.
-            _timeUnitsSelection.Items.Add(TimeUnits.Microseconds);
-            _timeUnitsSelection.Items.Add(TimeUnits.Milliseconds);
-            _timeUnitsSelection.Items.Add(TimeUnits.Seconds);
-            _timeUnitsSelection.Items.Add(TimeUnits.Minutes);
+            // of these five enum values to show as selected.
+            _timeUnitsSelection.Items.Add(TimeUnits.us);
+            _timeUnitsSelection.Items.Add(TimeUnits.ms);
+            _timeUnitsSelection.Items.Add(TimeUnits.sec);
+            _timeUnitsSelection.Items.Add(TimeUnits.min);
+            _timeUnitsSelection.Items.Add(TimeUnits.hr);
         }
 
         private void ComboBox_SelectionChanged_1(object sender, SelectionChangedEventArgs e)

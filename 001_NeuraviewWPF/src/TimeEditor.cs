@@ -55,10 +55,10 @@ namespace NeuraviewWPF
         {
             InitializeComponent();
             // Combo order sets the display order of the units.
-            _timeUnitsSelection.Items.Add(TimeUnits.NTP);
-            _timeUnitsSelection.Items.Add(TimeUnits.Ts);
-            _timeUnitsSelection.Items.Add(TimeUnits.s);
-            _timeUnitsSelection.Items.Add(TimeUnits.Ms);
+            _timeUnitsSelection.Items.Add(TimeUnits.us);
+            _timeUnitsSelection.Items.Add(TimeUnits.ms);
+            _timeUnitsSelection.Items.Add(TimeUnits.sec);
+            _timeUnitsSelection.Items.Add(TimeUnits.min);
         }
 
         private void ComboBox_SelectionChanged_1(object sender, SelectionChangedEventArgs e)

@@ -265,7 +265,8 @@ namespace Cyriza
             }
 
             // Same inclusive scan as GetEventMarkersBetweenTimestamps, applied to this file's own
-            // sorted list.
+            // list, sorted first because a marker's timestamp may have changed since it was added.
+            allEvents.Sort(new NeuraviewEventMarkerComparer());
             int startIndex = allEvents.Count;
             for (int i = 0; i < allEvents.Count; i++)
             {
@@ -447,7 +448,7 @@ namespace Cyriza
             }
             else
             {
-                int currentEventIndex = this.ActiveEventMarkers.BinarySearch(currentEventMarker, new NeuraviewEventMarkerComparer());
+                int currentEventIndex = this.ActiveEventMarkers.IndexOf(currentEventMarker);
                 eventMarkerEnumerator = this.ActiveEventMarkers.Skip(currentEventIndex).GetEnumerator();
                 eventMarkerEnumerator.MoveNext();
 
@@ -455,10 +456,11 @@ namespace Cyriza
             }
 
             // Previous is the entry just before the current one, wrapping to the last entry. With
-            // markers at 10, 20 and 30 and current 10, the search gives 0, so previousIndex
-            // becomes -1 and is set to 2 (the marker at 30).
+            // markers at 10, 20 and 30 and current 10, its index is 0, so previousIndex becomes
+            // -1 and is set to 2 (the marker at 30). The marker itself is looked up, not its
+            // timestamp, so markers sharing a timestamp are each visited in turn.
             int previousIndex = 
-                this.ActiveEventMarkers.BinarySearch(newCurrentEventMarker, new NeuraviewEventMarkerComparer()) - 1;
+                this.ActiveEventMarkers.IndexOf(newCurrentEventMarker) - 1;
             if (previousIndex < 0)
             {
                 previousIndex = this.ActiveEventMarkers.Count - 1;

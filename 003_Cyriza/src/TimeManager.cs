@@ -243,10 +243,10 @@ namespace Cyriza
         #region Visible Time Window
         /// <summary>
         /// Visible bounds, written only in ChangeTimeWindow, which keeps start below end and both
-        /// within the data range.
+        /// within the data range. They start as 0 to the default window length.
         /// </summary>
         private ulong _startTimeWindowTimestamp;
-        private ulong _endTimeWindowTimestamp;
+        private ulong _endTimeWindowTimestamp = 100000;
         private ulong _earliestTimeWindowStartTimestamp;
 
         public ulong StartTimeWindowTimestamp

@@ -1,13 +1,11 @@
 /*
- * The units a time window length can be shown in, and the directions a window can be moved. The
- * files name them in several spellings; each unit is declared once and the others are aliases.
+ * The units a time window length can be shown in, and the directions a window can be moved.
  */
 namespace Cyriza
 {
     /// <summary>
-    /// Display units for a time window length. TimeManager uses us, ms, sec, min and hr;
-    /// ChangeVisibleTimeframe uses the long names; TimeEditor lists NTP, Ts, s and Ms, its four
-    /// units in the same ascending order as ChangeVisibleTimeframe's.
+    /// Display units for a time window length, in ascending order. Each has one name, the one
+    /// shown in the unit lists.
     /// </summary>
     public enum TimeUnits
     {
@@ -15,17 +13,7 @@ namespace Cyriza
         ms,
         sec,
         min,
-        hr,
-
-        Microseconds = us,
-        Milliseconds = ms,
-        Seconds = sec,
-        Minutes = min,
-
-        NTP = us,
-        Ts = ms,
-        s = sec,
-        Ms = min
+        hr
     }
 
     /// <summary>
