@@ -265,8 +265,7 @@ namespace Cyriza
             }
 
             // Same inclusive scan as GetEventMarkersBetweenTimestamps, applied to this file's own
-            // list, sorted first because a marker's timestamp may have changed since it was added.
-            allEvents.Sort(new NeuraviewEventMarkerComparer());
+            // sorted list.
             int startIndex = allEvents.Count;
             for (int i = 0; i < allEvents.Count; i++)
             {
@@ -565,12 +564,20 @@ namespace Cyriza
         private void EventMarkerChanged(object sender, PropertyChangedEventArgs e)
         {
             const bool sortEventMarkers = true;
+            NeuraviewEventMarker senderEventMarker = sender as NeuraviewEventMarker;
             if (e.PropertyName != "IsCurrent")
             {
                 this.mResortRequired = sortEventMarkers;
+
+                // The marker's file list is sorted right away, as AddEventMarker keeps it, since a
+                // changed timestamp may move the marker past another.
+                List<NeuraviewEventMarker> eventFileEvents;
+                if (senderEventMarker != null && this.mOpenedEventFileEvents.TryGetValue(senderEventMarker.EventFilePath, out eventFileEvents))
+                {
+                    eventFileEvents.Sort(new NeuraviewEventMarkerComparer());
+                }
             }
 
-            NeuraviewEventMarker senderEventMarker = sender as NeuraviewEventMarker;
             // A marker that flags itself as current is made the manager's current marker, which
             // also clears the old one's flag.
             if (senderEventMarker != null && senderEventMarker.IsCurrent == true)
