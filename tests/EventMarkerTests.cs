@@ -92,6 +92,14 @@ namespace Neuraview.Tests
             Assert.True(markers.RemoveEventMarker(markers.ActiveEventMarkers[1]));
             Assert.Equal(new ulong[] { 10 }, Times(markers.ActiveEventMarkers));
             Assert.Equal(new ulong[] { 20 }, Times(removed));
+            // The removed marker was the current one, so the one left takes its place.
+            Assert.Same(locked, markers.GetCurrentEventMarker());
+
+            // Removing the next marker makes Next step over it.
+            markers = WithMarkers(10, 20, 30);
+            markers.RemoveEventMarker(markers.ActiveEventMarkers[0]);
+            markers.MoveToNextEventMarker();
+            Assert.Equal(20UL, markers.GetCurrentEventMarker().EventMarkerTimestamp);
         }
 
         [Theory]
@@ -122,6 +130,8 @@ namespace Neuraview.Tests
             using var files = new DataFiles();
             var markers = WithMarkers(30, 10);
             markers.ActiveEventMarkers[1].EventMarkerTTL = 0xFFFF;
+            markers.ActiveEventMarkers[0].EventMarkerText = null;
+            markers.ActiveEventMarkers[0].EventMarkerText = "m";
             markers.ActiveEventMarkers[1].EventMarkerText = new string('x', 130);
             string path = files.Path("saved.nev");
 

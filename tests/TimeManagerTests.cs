@@ -93,6 +93,17 @@ namespace Neuraview.Tests
 
             tm.SetMaximumTimeWindow(50000, 51000);
             AssertWindow(tm, 50000, 51000);
+
+            // A range shorter than half the window still takes the window in.
+            tm = Make(0, 100000, 0, 100000);
+            tm.SetMaximumTimeWindow(0, 40000);
+            AssertWindow(tm, 0, 40000);
+
+            // An end of 0 gives a range one window long from the start.
+            tm = new TimeManager();
+            tm.SetMaximumTimeWindow(500000, 0);
+            Assert.Equal(600000UL, tm.LatestTimeWindowEndTimestamp);
+            AssertWindow(tm, 500000, 600000);
         }
 
         [Fact]

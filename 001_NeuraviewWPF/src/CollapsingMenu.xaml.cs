@@ -106,6 +106,14 @@ namespace NeuraviewWPF
             this._mouseLeaveTimer.Stop();
             this._mouseLeaveTimer.IsEnabled = false;
 
+            // A close still animating is cancelled, and the panel opens again from collapsed.
+            Storyboard closing = ((Storyboard)this.Resources["ExpandMenuStoryBoard"]);
+            if (((DoubleAnimation)closing.Children[0]).To == 0)
+            {
+                closing.Completed -= CollapseExpandedMenuAnimationComplete;
+                this.CollapseExpandedMenu();
+            }
+
             // The storyboard only runs when the panel is collapsed. A second MouseEnter or click
             // while the menu is open does nothing beyond cancelling the timer.
             if (this.expandedMenu.Visibility == Visibility.Collapsed)

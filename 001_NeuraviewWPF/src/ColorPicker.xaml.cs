@@ -79,7 +79,7 @@ namespace NeuraviewWPF
                 double hue, saturation, brightness;
 
                 // This round-trips through HSV to force V to 1. For example, (128,0,0) becomes
-                // (255,0,0). Any grey has zero saturation, and HSVToRGB returns white for that.
+                // (255,0,0). Any grey has zero saturation, so at V 1 HSVToRGB returns white for it.
                 ColorToHSV(value, out hue, out saturation, out brightness);
                 _baseColor = HSVToColor(hue, saturation, 1.0);
 
@@ -158,7 +158,7 @@ namespace NeuraviewWPF
             double hue = 0.0, saturation = 0.0, value = 0.0;
             ColorToHSV(CurrentColor, out hue, out saturation, out value);
 
-            _previewCursor.Margin = new Thickness(0, -value + _previewSlider.Margin.Top, 0, 0);
+            _previewCursor.Margin = new Thickness(0, (1 - value) * _previewSlider.ActualHeight + _previewSlider.Margin.Top, 0, 0);
             // This is the inverse of ValueSlider_ValueChanged's falloff: a colour with V = 0.75
             // gives a slider value of 0.25.
             ValueSliderValue = Math.Abs(1 - value);
@@ -342,12 +342,12 @@ namespace NeuraviewWPF
 
         private static void HSVToRGB(double h, double s, double v, out double r, out double g, out double b)
         {
-            // Zero saturation returns white whatever v is; zero value returns black.
+            // Zero saturation returns the grey of brightness v; zero value returns black.
             if (s <= 0)
             {
-                r = 1.0;
-                g = 1.0;
-                b = 1.0;
+                r = Math.Min(Math.Max(v, 0), 1.0);
+                g = r;
+                b = r;
             }
             else if (v <= 0)
             {

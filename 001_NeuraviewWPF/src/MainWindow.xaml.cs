@@ -546,6 +546,7 @@ namespace NeuraviewWPF
                 catch (Exception e)
                 {
                     var msg = e.ToString();
+                    throw;
                 }
 
                 _changeTimeWindowLengthUI.TimeManagerObject = _timeManager;
@@ -998,6 +999,8 @@ namespace NeuraviewWPF
                 // cannot be reserved; that exception is what tells this check the plots would not
                 // fit.
                 var memoryFail = new System.Runtime.MemoryFailPoint(MB_PER_PLOT_ESTIMATE * numPlots);
+                // Only the check is wanted, so the reservation is released at once.
+                memoryFail.Dispose();
             }
             catch (InsufficientMemoryException insufficientEx)
             {

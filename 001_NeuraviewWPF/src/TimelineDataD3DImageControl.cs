@@ -196,6 +196,11 @@ namespace NeuraviewWPF
         /// <param name="scene">New Scene</param>
         public override void SetScene(ID3DScene scene)
         {
+            D3DScene oldScene = this._d3dScene as D3DScene;
+            if (oldScene != null)
+            {
+                oldScene.IsLoadingChanged -= this.concreteScene_IsLoadingChanged;
+            }
             base.SetScene(scene);
             // Notifies all properties because every scene-backed getter now reads from the new
             // scene.
@@ -203,8 +208,7 @@ namespace NeuraviewWPF
             D3DScene modScene = scene as D3DScene;
             if (modScene != null)
             {
-                // The handler is never removed, so replacing the scene keeps the old scene's
-                // subscription.
+                // Removed again above when another scene replaces this one.
                 modScene.IsLoadingChanged += this.concreteScene_IsLoadingChanged;
                 // Goes through the property so bindings are notified. Because the scene already
                 // holds this colour, writing it back changes nothing there.

@@ -85,10 +85,10 @@ namespace NeuraviewWPF
             }
 
             // Example: width 500, first 1000, last 2000 and timestamp 1500 give 500 * (500 / 1000)
-            // = 250. The subtractions are unsigned, so a timestamp before the first visible one
-            // wraps to a huge value instead of going negative. Equal first and last timestamps
-            // divide by zero, giving infinity or NaN rather than an exception.
-            double xCoordValue = (timestampToConvert - firstVisibleTimestamp) * (plotAreaWidth / (lastVisibleTimestamp - firstVisibleTimestamp));
+            // = 250. The offset is taken as a double, so a timestamp before the first visible one
+            // gives a negative X. Equal first and last timestamps divide by zero, giving infinity
+            // or NaN rather than an exception.
+            double xCoordValue = ((double)timestampToConvert - firstVisibleTimestamp) * (plotAreaWidth / (lastVisibleTimestamp - firstVisibleTimestamp));
 
             return xCoordValue;
         }

@@ -35,11 +35,15 @@ using Cyriza;
                     BindingExpression be = this._eventMarkerTimestamp.GetBindingExpression(TextBox.TextProperty);
                     if (be != null)
                     {
-                        // The filter is set on the shared ParentBinding rather than a new binding,
-                        // so the text box keeps its existing binding and only changes who handles
-                        // conversion errors.
-                        Binding b = be.ParentBinding;
+                        // A binding in use is sealed and can't be changed, so a copy of it with the
+                        // new marker's filter replaces it; only who handles conversion errors
+                        // changes.
+                        Binding b = new Binding();
+                        b.Path = be.ParentBinding.Path;
+                        b.ElementName = be.ParentBinding.ElementName;
+                        b.ValidatesOnExceptions = be.ParentBinding.ValidatesOnExceptions;
                         b.UpdateSourceExceptionFilter = new UpdateSourceExceptionFilterCallback(_newEventMarker.CustomExceptionCallback);
+                        be = (BindingExpression)this._eventMarkerTimestamp.SetBinding(TextBox.TextProperty, b);
 
                         // Pushes the current text into the new marker right away, so any parse
                         // error goes through the new marker's filter instead of lingering from the

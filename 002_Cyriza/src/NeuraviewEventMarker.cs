@@ -42,8 +42,8 @@ namespace Cyriza
         public unsafe NeuraviewEventMarker()
         {
             mEventMarkerTimestamp = 0;
-            // Every string field starts non-null because the setters call `Equals` on the current
-            // value, which would throw on a null field.
+            // Every string field starts non-null, so the getters never return null before a
+            // caller assigns one.
             mEventMarkerText = "Neuraview Event Marker";
             mEventMarkerTTLString = "";
             mEventFilePath = "";
@@ -115,7 +115,7 @@ namespace Cyriza
             {
                 // `string.Equals` compares ordinally and case-sensitively, so a change of case
                 // alone still notifies. Writes are ignored while the marker is locked.
-                if (!mIsLocked && !mEventMarkerText.Equals(value))
+                if (!mIsLocked && !String.Equals(mEventMarkerText, value))
                 {
                     mEventMarkerText = value;
                     OnPropertyChanged("EventMarkerText");
@@ -132,7 +132,7 @@ namespace Cyriza
             set
             {
                 // Not gated by `IsLocked`, so this changes even on a locked marker.
-                if (!mEventMarkerTTLString.Equals(value))
+                if (!String.Equals(mEventMarkerTTLString, value))
                 {
                     mEventMarkerTTLString = value;
                     OnPropertyChanged("EventMarkerTTLString");
@@ -148,7 +148,7 @@ namespace Cyriza
             }
             set
             {
-                if (!mEventFilePath.Equals(value))
+                if (!String.Equals(mEventFilePath, value))
                 {
                     mEventFilePath = value;
                     OnPropertyChanged("EventFilePath");

@@ -195,6 +195,8 @@ namespace Cyriza
             }
             else
             {
+                // The current marker and its neighbours are chosen again from the markers left.
+                this.SetCurrentEventMarker(ReferenceEquals(eventMarkerToRemove, this.mCurrentEventMarker) ? null : this.mCurrentEventMarker);
                 if (this.OnEventMarkerRemoved != null)
                 {
                     this.OnEventMarkerRemoved(eventMarkerToRemove);

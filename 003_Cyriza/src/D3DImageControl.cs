@@ -65,6 +65,8 @@ namespace Cyriza
         public void Shutdown()
         {
             StopRenderingScene();
+            // Without a scene, a front buffer that becomes available again starts nothing.
+            _d3dScene = null;
         }
 
         /// <summary>

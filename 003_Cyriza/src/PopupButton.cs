@@ -168,7 +168,9 @@ namespace Cyriza
 			if (PopupControl != null)
 			{
 				// For this interval after hover opens the popup, clicks do not toggle it, so a
-				// click right after entering does not close it again.
+				// click right after entering does not close it again. A close poll still pending
+				// from the last leave is stopped, so it cannot close the popup under the pointer.
+				_popupClosePollTimer.Stop ();
 				_popupClickProtectionTimer.Start ();
 				PopupControl.IsOpen = true;
 			}

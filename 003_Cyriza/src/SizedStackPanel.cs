@@ -133,6 +133,15 @@ namespace Cyriza
             // Share used by AutoSizeIfLarger children: the whole height split over all children,
             // with reserved heights ignored; Math.Max guards the division when the panel is empty.
             double equalSizeHeight = finalSize.Height / Math.Max(InternalChildren.Count, 1);
+            // An AutoSizeIfLarger child reserved only its desired height in MeasureOverride, so
+            // the rest of its equal share is taken from what the AutoSizeAlways children share.
+            foreach (UIElement child in InternalChildren)
+            {
+                if ((AutoSizeType)child.GetValue(AutoSizeProperty) == AutoSizeType.AutoSizeIfLarger && equalSizeHeight > child.DesiredSize.Height)
+                {
+                    availableHeightForAutoSizedChildren -= equalSizeHeight - child.DesiredSize.Height;
+                }
+            }
             // When the reserved heights already fill the panel or no child is AutoSizeAlways,
             // autoSizedHeight stays 0 and those children fall back to their desired height.
             if (availableHeightForAutoSizedChildren > 0  && numAutoSized != 0)
@@ -223,8 +232,8 @@ namespace Cyriza
         /// </summary>
         private void SizedStackPanel_MouseMove(object sender, MouseEventArgs e)
         {
-            // Start drag process
-            if (_mouseDown && IsDragGesture(e.GetPosition(this)) && _dragChild != null)
+            // Start drag process; the button must still be held, since a release is not tracked
+            if (_mouseDown && e.LeftButton == MouseButtonState.Pressed && IsDragGesture(e.GetPosition(this)) && _dragChild != null)
             {
                 // Don't do anything if we're already dragging
                 if (_isDragging) { return; }
@@ -249,6 +258,10 @@ namespace Cyriza
 
                 // Start drag operation
                 DragDrop.DoDragDrop(_dragChild, data, DragDropEffects.Move);
+
+                // A drop outside this panel ends the drag without Drop or a cancel, so the drag
+                // state is cleared here too; after those it is already clear.
+                EndDragOperation();
             }
         }
 

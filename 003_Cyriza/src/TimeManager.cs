@@ -184,11 +184,11 @@ namespace Cyriza
                 //check for same value, for performance of binding
                 if (latestEndTime != _latestTimeWindowEndTimestamp)
                 {
-                    // An end of 0 makes the end equal to the current window length, e.g. start 0
-                    // with length 100000 gives a data range of 0 to 100000.
+                    // An end of 0 makes the range one window length long, e.g. start 0 with
+                    // length 100000 gives a data range of 0 to 100000.
                     if (latestEndTime == 0) //this gets the timestamp without corrupting our earliest start time which was already correctly set
                     {
-                        _latestTimeWindowEndTimestamp = TimeWindowLength;   
+                        _latestTimeWindowEndTimestamp = _earliestTimeWindowStartTimestamp + TimeWindowLength;   
                     }
                     else
                     {
@@ -227,8 +227,9 @@ namespace Cyriza
                     {
                         // Centering half a length before the new end makes the window end at the
                         // latest end, e.g. latest 50000, length 2000 gives center 49000 and window
-                        // 48000 to 50000.
-                        ulong desiredStartTimestamp = _latestTimeWindowEndTimestamp - TimeWindowLength / 2;   //center the timestamp
+                        // 48000 to 50000. A latest end under half a length centers on 0, so the
+                        // window starts at the earliest start and is cut at the latest end.
+                        ulong desiredStartTimestamp = _latestTimeWindowEndTimestamp - Math.Min(TimeWindowLength / 2, _latestTimeWindowEndTimestamp);   //center the timestamp
                         CenterNewTimeWindowOnTimestamp(desiredStartTimestamp, TimeWindowLength);
                     }
                 }
