@@ -92,7 +92,7 @@ namespace Neuraview.Tests
             Assert.True(markers.RemoveEventMarker(markers.ActiveEventMarkers[1]));
             Assert.Equal(new ulong[] { 10 }, Times(markers.ActiveEventMarkers));
             Assert.Equal(new ulong[] { 20 }, Times(removed));
-            // The removed marker was the current one, so the one left takes its place.
+            // The removed marker was the current one, so its next one takes its place.
             Assert.Same(locked, markers.GetCurrentEventMarker());
 
             // Removing the next marker makes Next step over it.

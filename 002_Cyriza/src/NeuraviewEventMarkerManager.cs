@@ -195,8 +195,10 @@ namespace Cyriza
             }
             else
             {
-                // The current marker and its neighbours are chosen again from the markers left.
-                this.SetCurrentEventMarker(ReferenceEquals(eventMarkerToRemove, this.mCurrentEventMarker) ? null : this.mCurrentEventMarker);
+                // The current marker and its neighbours are chosen again from the markers left; a
+                // removed current marker hands over to its next one, unless it was the only one.
+                NeuraviewEventMarker newCurrentEventMarker = ReferenceEquals(eventMarkerToRemove, this.mCurrentEventMarker) ? this.mNextEventMarker : this.mCurrentEventMarker;
+                this.SetCurrentEventMarker(ReferenceEquals(newCurrentEventMarker, eventMarkerToRemove) ? null : newCurrentEventMarker);
                 if (this.OnEventMarkerRemoved != null)
                 {
                     this.OnEventMarkerRemoved(eventMarkerToRemove);
