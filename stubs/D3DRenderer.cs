@@ -3,7 +3,7 @@
  * draws nothing and returns no render surface: GetRenderTarget gives null (IntPtr.Zero), which
  * D3DImage accepts and which makes D3DImageControl skip rendering. Everything else the scene does
  * (its sources, visible time, size, Y-axis maxima, units, colour, loading flag and the values
- * under an X coordinate) is real, in 002_Cyriza/src/Native/NativeMethods.cs.
+ * under an X coordinate) is real, in Cyriza/src/Native/NativeMethods.cs.
  */
 namespace NativeInterop
 {
