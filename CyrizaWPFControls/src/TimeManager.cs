@@ -165,20 +165,19 @@ namespace Cyriza
             // below must cope with it.
             lock (_lockObject)
             {
-                // Set true when the stored start actually changes; either flag being true triggers
-                // the limit and clipping work below.
-                bool isEarliestTimeWindowStartTheSame =  false;
+                // Either flag being true triggers the limit and clipping work below.
+                bool isEarliestTimeWindowStartChanged =  false;
 
                 //Set the earliest time
                 //check for same value, for performance of binding
                 if (earliestStartTime != _earliestTimeWindowStartTimestamp)
                 {
                     _earliestTimeWindowStartTimestamp = earliestStartTime;
-                    isEarliestTimeWindowStartTheSame = true;
+                    isEarliestTimeWindowStartChanged = true;
                     OnPropertyChanged("EarliestTimeWindowStartTimestamp");
                 }
 
-                bool isLatestTimeWindowEndTheSame = false;
+                bool isLatestTimeWindowEndChanged = false;
                 
                 //set the latest time
                 //check for same value, for performance of binding
@@ -194,7 +193,7 @@ namespace Cyriza
                     {
                         _latestTimeWindowEndTimestamp = latestEndTime;
                     }
-                    isLatestTimeWindowEndTheSame = true;
+                    isLatestTimeWindowEndChanged = true;
                     OnPropertyChanged("LatestTimeWindowEndTimestamp");
                 }
 
@@ -205,7 +204,7 @@ namespace Cyriza
 
                 //Reset both the visible and the visible time window's scaled limits. 
                 //It doesn't really make sense to call this if both properties didn't actually change. Mathematically leaves the same values
-                if ((isLatestTimeWindowEndTheSame || isEarliestTimeWindowStartTheSame))
+                if ((isLatestTimeWindowEndChanged || isEarliestTimeWindowStartChanged))
                 {
                     // Recomputed in the current display unit, e.g. a 0 to 100000 range in ms gives
                     // 100.
@@ -216,11 +215,11 @@ namespace Cyriza
                     if (StartTimeWindowTimestamp < _earliestTimeWindowStartTimestamp)
                     {
                         //Reset the window to include the starttime. Center the timestamp
-                        ulong desiredStartTimestamp = _earliestTimeWindowStartTimestamp + TimeWindowLength / 2;   //center the timestamp
+                        ulong desiredCenterTimestamp = _earliestTimeWindowStartTimestamp + TimeWindowLength / 2;   //center the timestamp
                         // Passing earliest plus half a length as the center starts the window
                         // exactly at the new earliest start with its length kept, e.g. earliest
                         // 5000, length 2000 gives center 6000 and window 5000 to 7000.
-                        CenterNewTimeWindowOnTimestamp(desiredStartTimestamp, TimeWindowLength);
+                        CenterNewTimeWindowOnTimestamp(desiredCenterTimestamp, TimeWindowLength);
                     }
 
                     else if (_latestTimeWindowEndTimestamp < EndTimeWindowTimestamp)    //make sure max length can still be displayed
@@ -229,8 +228,8 @@ namespace Cyriza
                         // latest end, e.g. latest 50000, length 2000 gives center 49000 and window
                         // 48000 to 50000. A latest end under half a length centers on 0, so the
                         // window starts at the earliest start and is cut at the latest end.
-                        ulong desiredStartTimestamp = _latestTimeWindowEndTimestamp - Math.Min(TimeWindowLength / 2, _latestTimeWindowEndTimestamp);   //center the timestamp
-                        CenterNewTimeWindowOnTimestamp(desiredStartTimestamp, TimeWindowLength);
+                        ulong desiredCenterTimestamp = _latestTimeWindowEndTimestamp - Math.Min(TimeWindowLength / 2, _latestTimeWindowEndTimestamp);   //center the timestamp
+                        CenterNewTimeWindowOnTimestamp(desiredCenterTimestamp, TimeWindowLength);
                     }
                 }
             }
@@ -269,12 +268,11 @@ namespace Cyriza
             get { return _timeWindowLength; }
             set
             {
-                ulong newLengthTimestamp = value;
                 // The center comes from the old length, so resizing keeps the middle fixed, e.g.
                 // start 10000, length 4000, new length 2000 gives center 12000 and window 11000 to
                 // 13000.
                 ulong currentCenteredTimestamp = StartTimeWindowTimestamp + (TimeWindowLength / 2);
-                CenterNewTimeWindowOnTimestamp(currentCenteredTimestamp, newLengthTimestamp);
+                CenterNewTimeWindowOnTimestamp(currentCenteredTimestamp, value);
             }
         }
 
@@ -292,8 +290,7 @@ namespace Cyriza
             {
                 // Converts in the current unit, e.g. 2.5 in sec gives 2,500,000 us;
                 // ChangeTimeWindow may then clamp the window and re-choose the unit.
-                ulong newTimeWindowLength = ConvertScaledToTimestamp(value, ScaledTimeUnits);
-                TimeWindowLength = newTimeWindowLength;
+                TimeWindowLength = ConvertScaledToTimestamp(value, ScaledTimeUnits);
             }
         }
 
@@ -313,11 +310,10 @@ namespace Cyriza
                         _scaledTimeUnits = value;
 
                         //recalculate scaled values with new units
-                        ulong newScaledTimeUnits = ConvertScaledToTimestamp(TimeWindowLengthScaled, _scaledTimeUnits);
                         // Reads the current scaled number in the new unit, so switching 100 ms to
                         // sec requests 100,000,000 us; ChangeTimeWindow may clamp that and pick a
                         // unit from the new length, replacing the one just set.
-                        TimeWindowLength = newScaledTimeUnits;
+                        TimeWindowLength = ConvertScaledToTimestamp(TimeWindowLengthScaled, _scaledTimeUnits);
 
 
                         //recalculate our maximum and minimum time windows
@@ -372,13 +368,11 @@ namespace Cyriza
 
             foreach (double baseValue in BASE_TIME_ZOOM_VALUES)
             {
-                double val = (double)baseValue;
                 // The strict comparison always moves up a step: 3000 gives 5000, 2000 gives 5000,
                 // 1000 gives 2000, and 8000 finds no step and falls through to 10000.
-                if (mantissa < val)
+                if (mantissa < baseValue)
                 {
-                    ulong newValue = (ulong)(val * Math.Pow(10, power));
-                    return newValue;
+                    return (ulong)(baseValue * Math.Pow(10, power));
 
                 }
             }
@@ -400,8 +394,7 @@ namespace Cyriza
 
                 if (mantissa > BASE_TIME_ZOOM_VALUES[i])
                 {
-                    ulong newValue = (ulong)(BASE_TIME_ZOOM_VALUES[i] * Math.Pow(10, power));
-                    return newValue;
+                    return (ulong)(BASE_TIME_ZOOM_VALUES[i] * Math.Pow(10, power));
                 }
             }
 
@@ -439,7 +432,6 @@ namespace Cyriza
             ulong timeWindowLength = Math.Max(desiredTimeWindowLength, MINIMUM_WINDOW_TIMEFRAME);
 
             ulong desiredStartTimestamp = desiredCenteredTimestamp - timeWindowLength / 2;
-            ulong desiredEndTimestamp = desiredCenteredTimestamp + timeWindowLength / 2;
 
             //default to the earliest start, use the desired start if it doesn't underflow
             ulong updatedStartTimestamp = EarliestTimeWindowStartTimestamp;
@@ -473,10 +465,7 @@ namespace Cyriza
 
             // When the shift was not possible the end was set to the latest end, so the window is
             // shorter than asked, e.g. 200000 over a 0 to 100000 range becomes 0 to 100000.
-            desiredStartTimestamp = updatedStartTimestamp;
-            desiredEndTimestamp = updatedEndTimestamp;
-
-            ChangeTimeWindow(desiredStartTimestamp, desiredEndTimestamp);
+            ChangeTimeWindow(updatedStartTimestamp, updatedEndTimestamp);
 
         }
 
@@ -506,25 +495,23 @@ namespace Cyriza
                 if (endTime > _latestTimeWindowEndTimestamp)
                     endTime = _latestTimeWindowEndTimestamp;
 
-                bool isStartExactlyTheSame = false;
+                bool isStartChanged = false;
                 //set the time, but check for same value for performance of binding
                 if (startTime != _startTimeWindowTimestamp)
                 {
                     _startTimeWindowTimestamp = startTime;
-                    // Set true when the start actually changes; the end flag below works the same
-                    // way.
-                    isStartExactlyTheSame = true;
+                    isStartChanged = true;
                 }
 
-                bool isEndExactlyTheSame = false;
+                bool isEndChanged = false;
 
                 if (endTime != _endTimeWindowTimestamp)
                 {
                     _endTimeWindowTimestamp = endTime;
-                    isEndExactlyTheSame = true;
+                    isEndChanged = true;
                 }
 
-                if (isStartExactlyTheSame || isEndExactlyTheSame)
+                if (isStartChanged || isEndChanged)
                 {
                     ulong newTimeWindowLength = _endTimeWindowTimestamp - _startTimeWindowTimestamp;
                     // Unit, scaled length and limits are recomputed only when the length changes,
@@ -558,11 +545,11 @@ namespace Cyriza
                             });
                     }
                 }
-                if (isStartExactlyTheSame)
+                if (isStartChanged)
                 {
                     OnPropertyChanged("StartTimeWindowTimestamp");
                 }
-                if (isEndExactlyTheSame)
+                if (isEndChanged)
                 {
                     OnPropertyChanged("EndTimeWindowTimestamp");
                 }
