@@ -467,16 +467,16 @@ namespace NeuraviewWPF
             // for now we just place the event marker at the center timestamp of the current window.
             ulong timestamp = (ulong)(_timeManager.StartTimeWindowTimestamp + (_timeManager.TimeWindowLength / 2.0));
 
-            // create a testMarker to request the right-click menu
-            NeuraviewEventMarker testMarker = new NeuraviewEventMarker();
-            testMarker.EventMarkerTimestamp = timestamp;                   //sets timestamp for current event marker
-            testMarker.EventFilePath = "";
+            // create the new event marker
+            NeuraviewEventMarker newEventMarker = new NeuraviewEventMarker();
+            newEventMarker.EventMarkerTimestamp = timestamp;                   //sets timestamp for current event marker
+            newEventMarker.EventFilePath = "";
             int numMarkers = mEventMarkerManager.ActiveEventMarkers.Count;
-            testMarker.EventMarkerBrush = new SolidColorBrush((Color)App.Current.FindResource("CyrizaDefaultEventMarkerColor"));
+            newEventMarker.EventMarkerBrush = new SolidColorBrush((Color)App.Current.FindResource("CyrizaDefaultEventMarkerColor"));
             // The marker count taken before adding is appended to the default text, so markers are
             // numbered from 0 in the order they are created.
-            testMarker.EventMarkerText = testMarker.EventMarkerText + " " + numMarkers;
-            mEventMarkerManager.AddEventMarker(testMarker);
+            newEventMarker.EventMarkerText = newEventMarker.EventMarkerText + " " + numMarkers;
+            mEventMarkerManager.AddEventMarker(newEventMarker);
         }
 
         private void IncreaseAllMaxVisibleYAxisValues()
@@ -539,15 +539,7 @@ namespace NeuraviewWPF
             // create dialog if it has not yet been created
             if (_changeTimeWindowLengthUI == null)
             {
-                try
-                {
-                    _changeTimeWindowLengthUI = new ChangeVisibleTimeframe();
-                }
-                catch (Exception e)
-                {
-                    var msg = e.ToString();
-                    throw;
-                }
+                _changeTimeWindowLengthUI = new ChangeVisibleTimeframe();
 
                 _changeTimeWindowLengthUI.TimeManagerObject = _timeManager;
                 Grid.SetRowSpan(_changeTimeWindowLengthUI, _mainWindowRoot.RowDefinitions.Count);
@@ -564,12 +556,12 @@ namespace NeuraviewWPF
 
         private void NavigateTimeForward()
         {
-            _timeManager.MoveTimeWindowByPercentage(0.3, TimeWindowMoveDirection.FORWARD);
+            _timeManager.MoveTimeWindowByPercentage(TimeManager.NAVIGATE_TIME_PERCENTAGE, TimeWindowMoveDirection.FORWARD);
         }
 
         private void NavigateTimeBackward()
         {
-            _timeManager.MoveTimeWindowByPercentage(0.3, TimeWindowMoveDirection.BACKWARD);
+            _timeManager.MoveTimeWindowByPercentage(TimeManager.NAVIGATE_TIME_PERCENTAGE, TimeWindowMoveDirection.BACKWARD);
         }
 
         private void IncreaseVisibleTime()
@@ -1008,7 +1000,7 @@ namespace NeuraviewWPF
                 var newErrorMessage = new Cyriza.SystemMessages.SystemMessage();
                 newErrorMessage.MessageType = Cyriza.SystemMessages.SystemMessageType.ERROR;
                 newErrorMessage.MessageText = "System out of memory. You may need to open fewer files at once or close some opened files before opening new ones.";
-                newErrorMessage.MessageDetails = insufficientEx.Message.ToString();
+                newErrorMessage.MessageDetails = insufficientEx.Message;
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     var systemMessageWindow = new Cyriza.SystemMessages.SystemMessageWindow();
