@@ -72,8 +72,7 @@ namespace Cyriza{
         {
             // The raw native render-target pointer is boxed in an `IntPtr`, so callers can hold
             // and pass it on without unsafe code.
-            IntPtr renderTarget = new IntPtr(NativeMethods.GetRenderTarget(mNativeScene));
-            return renderTarget;
+            return new IntPtr(NativeMethods.GetRenderTarget(mNativeScene));
         }
 
         public virtual unsafe void RenderScene()

@@ -33,7 +33,7 @@ namespace Cyriza
         /// </summary>
         private void DataSourceInfo_is_Disposing()
         {
-            this.@DataSourceInfo_is_Finalizing();
+            this.DataSourceInfo_is_Finalizing();
         }
 
         #region Helper Functions
@@ -88,11 +88,11 @@ namespace Cyriza
         {
             if (disposing)
             {
-                this.@DataSourceInfo_is_Disposing();
+                this.DataSourceInfo_is_Disposing();
             }
             else
             {
-                this.@DataSourceInfo_is_Finalizing();
+                this.DataSourceInfo_is_Finalizing();
             }
         }
         #endregion

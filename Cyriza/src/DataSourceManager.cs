@@ -55,7 +55,7 @@ namespace Cyriza
         /// </summary>
         private void DataSourceManager_is_Disposing()
         {
-            this.@DataSourceManager_is_Finalizing();
+            this.DataSourceManager_is_Finalizing();
         }
 
         #region Helper Functions
@@ -143,11 +143,11 @@ namespace Cyriza
         {
             if (disposing)
             {
-                this.@DataSourceManager_is_Disposing();
+                this.DataSourceManager_is_Disposing();
             }
             else
             {
-                this.@DataSourceManager_is_Finalizing();
+                this.DataSourceManager_is_Finalizing();
             }
         }
         #endregion

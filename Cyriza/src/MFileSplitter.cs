@@ -54,7 +54,7 @@ namespace Cyriza
         /// Together these two constants cover every timestamp: 0 through `UInt64.MaxValue`.
         /// </summary>
         public static UInt64 START_OF_FILE_TS { get { return 0; } }
-        public static UInt64 END_OF_FILE_TS { get { return 0xFFFFFFFFFFFFFFFF; } }
+        public static UInt64 END_OF_FILE_TS { get { return UInt64.MaxValue; } }
 
         [HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose(bool disposing)

@@ -98,7 +98,7 @@ namespace Cyriza
             {
                 // The comparison is by reference. Unlike the other setters, this one neither
                 // checks `IsLocked` nor raises `PropertyChanged`.
-                if ((object)value != (object)mEventMarkerBrush)
+                if (value != mEventMarkerBrush)
                 {
                     mEventMarkerBrush = value;
                 }
@@ -207,11 +207,11 @@ namespace Cyriza
 
         private static UInt32 NumDigitsBinaryTTLString = 16;
 
-        protected virtual void raise_PropertyChanged(Object value0, PropertyChangedEventArgs value1) {
+        protected virtual void RaisePropertyChanged(Object sender, PropertyChangedEventArgs e) {
             // The handler is copied to a local before the null check, so a subscriber removed
             // between check and call can't cause a null invoke.
             PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null) { handler.Invoke(value0, value1); }
+            if (handler != null) { handler.Invoke(sender, e); }
         }
 
         /// <summary>
@@ -220,7 +220,7 @@ namespace Cyriza
         /// </summary>
         public void OnPropertyChanged(System.String name)
         {
-            raise_PropertyChanged(this, new PropertyChangedEventArgs(name));
+            RaisePropertyChanged(this, new PropertyChangedEventArgs(name));
         }
         #endregion      
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using System.Runtime.InteropServices;
 using System.IO;
 using System.Text;
 using CyrizaDataTypes;
@@ -85,10 +84,7 @@ namespace Cyriza
 
         public bool HasOpenedEventFiles
         {
-            // Marshalled as a one-byte bool for native callers.
-            [return: MarshalAs(UnmanagedType.U1)]
             get { return this.mHasOpenedEventFiles; }
-            [param: MarshalAs(UnmanagedType.U1)]
             private set
             {
                 // Raises PropertyChanged only on a real change, so bindings are not refreshed
@@ -103,9 +99,7 @@ namespace Cyriza
 
         public bool HasActiveEventMarkers
         {
-            [return: MarshalAs(UnmanagedType.U1)]
             get { return this.mHasActiveEventMarkers; }
-            [param: MarshalAs(UnmanagedType.U1)]
             private set
             {
                 // Raises PropertyChanged only on a real change.
@@ -166,7 +160,6 @@ namespace Cyriza
         /// </summary>
         /// <param name="eventMarkerToRemove"> The NeuraviewEventMarker to remove</param>
         /// <returns> True if the provided NeuraviewEventMarker was removed from the list, false otherwise</returns>
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool RemoveEventMarker(NeuraviewEventMarker eventMarkerToRemove)
         {
             // Can't remove locked event markers
@@ -251,13 +244,12 @@ namespace Cyriza
         public ICollection<NeuraviewEventMarker> GetEventMarkersBetweenTimestampsForFile(string filePath, ulong startTimestamp,
                                                                                               ulong endTimestamp)
         {
-            List<NeuraviewEventMarker> allEvents = null;
+            List<NeuraviewEventMarker> allEvents;
             if (!this.mOpenedEventFileEvents.ContainsKey(filePath))
             {
                 return new List<NeuraviewEventMarker>();
             }
 
-            allEvents = new List<NeuraviewEventMarker>();
             if (!this.mOpenedEventFileEvents.TryGetValue(filePath, out allEvents))
             {
                 return new List<NeuraviewEventMarker>();
@@ -538,7 +530,7 @@ namespace Cyriza
         /// </summary>
         /// <param name="newEventMarker"> The new NeuraviewEventMarker to add </param>
         /// <param name="fireAddedEvent"> Determines whether or not the added event should be fired </param>
-        private void AddEventMarkerToManager(NeuraviewEventMarker newEventMarker, [MarshalAs(UnmanagedType.U1)] bool fireAddedEvent)
+        private void AddEventMarkerToManager(NeuraviewEventMarker newEventMarker, bool fireAddedEvent)
         {
             // Assign properties
             newEventMarker.PropertyChanged += new PropertyChangedEventHandler(this.EventMarkerChanged);
@@ -567,11 +559,10 @@ namespace Cyriza
         /// </summary>
         private void EventMarkerChanged(object sender, PropertyChangedEventArgs e)
         {
-            const bool sortEventMarkers = true;
             NeuraviewEventMarker senderEventMarker = sender as NeuraviewEventMarker;
             if (e.PropertyName != "IsCurrent")
             {
-                this.mResortRequired = sortEventMarkers;
+                this.mResortRequired = true;
 
                 // The marker's file list is sorted right away, as AddEventMarker keeps it, since a
                 // changed timestamp may move the marker past another.
