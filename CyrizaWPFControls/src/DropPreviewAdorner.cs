@@ -26,11 +26,11 @@ namespace Cyriza
             Visibility = Visibility.Visible;
 
             // Render the UIElement as bitmap for visual feedback.
-            FrameworkElement _feedbackUIAsFrameworkElement = feedbackUI as FrameworkElement;
+            FrameworkElement feedbackElement = feedbackUI as FrameworkElement;
             // Only FrameworkElement supplies ActualWidth and ActualHeight; any other UIElement
             // makes the cast return null and these lines throw.
-            double width = _feedbackUIAsFrameworkElement.ActualWidth;
-            double height = _feedbackUIAsFrameworkElement.ActualHeight;
+            double width = feedbackElement.ActualWidth;
+            double height = feedbackElement.ActualHeight;
 
             // Sizes are rounded to whole pixels at 96 DPI, e.g. 120.6 x 40.4 gives a 121 x 40
             // bitmap.
@@ -45,7 +45,7 @@ namespace Cyriza
             {
                 // Drawing through a VisualBrush captures the element from its own origin,
                 // regardless of where it sits in its parent.
-                VisualBrush vb = new VisualBrush(_feedbackUIAsFrameworkElement);
+                VisualBrush vb = new VisualBrush(feedbackElement);
                 dc.DrawRectangle(vb, null, new Rect(new Point(), new Size(width, height)));
             }
             rtb.Render(dv);

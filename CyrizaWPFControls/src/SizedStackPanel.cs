@@ -322,7 +322,7 @@ namespace Cyriza
                         if (e.AllowedEffects.HasFlag(DragDropEffects.Move))
                         {
                             // Move Child
-                            destinationPanel.Children.Remove(draggedChild as UIElement);
+                            destinationPanel.Children.Remove(draggedChild);
                             if (targetIndex == -1) // no target, drop at end
                             {
                                 destinationPanel.Children.Add(draggedChild);
@@ -390,8 +390,7 @@ namespace Cyriza
         /// </summary>
         private bool IsDragGesture(Point point)
         {
-            bool hGesture = Math.Abs(point.Y - _dragStartPoint.Y) > VERTICAL_DRAG_DISTANCE;
-            return hGesture;
+            return Math.Abs(point.Y - _dragStartPoint.Y) > VERTICAL_DRAG_DISTANCE;
         }
 
         #endregion // Drag and Drop

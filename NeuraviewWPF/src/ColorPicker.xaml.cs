@@ -367,7 +367,7 @@ namespace NeuraviewWPF
 
                 // The hue circle is split into six 60-degree sectors. For example, h = 90 gives
                 // sector 1.5, so sectorInt is 1 and the fraction is 0.5.
-                double sector = (double)(h / 60);
+                double sector = h / 60;
                 int sectorInt = (int)Math.Floor(sector);
                 double fractionalSector = sector - sectorInt;
 

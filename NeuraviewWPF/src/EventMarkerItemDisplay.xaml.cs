@@ -2,7 +2,6 @@
  * Code-behind that only loads the markup; both labels are internal fields, so other code in the
  * assembly sets their content.
  */
-using System.Net.Configuration;
 using System.Windows;
 using System.Windows.Controls;
 

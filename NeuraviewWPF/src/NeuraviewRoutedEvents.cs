@@ -3,7 +3,6 @@ using CyrizaWPF.Controls;
 namespace NeuraviewWPF
 {
     using System;
-    using System.CodeDom;
     using System.Windows;
 
     /// <summary>

@@ -27,7 +27,7 @@ namespace NeuraviewWPF
         "DataValue_ms",
         typeof(double),
         typeof(TimeEditor),
-        new FrameworkPropertyMetadata((double)(0),
+        new FrameworkPropertyMetadata(0.0,
             new PropertyChangedCallback(OnDataValueChange))); 
 
         /// <summary>
@@ -40,15 +40,10 @@ namespace NeuraviewWPF
         }
 
         /// <summary>
-        /// Only reads the new value; a change has no further effect here.
+        /// A change has no effect here.
         /// </summary>
         private static void OnDataValueChange(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            TimeEditor control = d as TimeEditor;
-            double newValue = (double)e.NewValue;
-            if (control != null)
-            {
-            }
         }
 
         public TimeEditor()

@@ -170,7 +170,7 @@ namespace NeuraviewWPF
                 return this._d3dScene.GetPlotInfoAtXCoordinate(xCoord);
             }
             // Returns an empty list with no scene, so callers can iterate without a null check.
-            return new List<MPlottedPointInfo>(); ;
+            return new List<MPlottedPointInfo>();
         }
 
         /// <summary>
@@ -212,7 +212,7 @@ namespace NeuraviewWPF
                 modScene.IsLoadingChanged += this.concreteScene_IsLoadingChanged;
                 // Goes through the property so bindings are notified. Because the scene already
                 // holds this colour, writing it back changes nothing there.
-                DataColor = (Color)modScene.DataPlotColor;  
+                DataColor = modScene.DataPlotColor;  
             }
         }
 

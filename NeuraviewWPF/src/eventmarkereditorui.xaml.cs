@@ -18,17 +18,17 @@ using Cyriza;
         /// Starts as a fresh marker, not null, so the binding has a source before any bar assigns
         /// one.
         /// </summary>
-        private NeuraviewEventMarker _newEventMarker = new NeuraviewEventMarker();
+        private NeuraviewEventMarker _currentEventMarker = new NeuraviewEventMarker();
         public NeuraviewEventMarker CurrentEventMarker
         {
-            get { return _newEventMarker; }
+            get { return _currentEventMarker; }
             set 
             {
                 // Reference comparison: assigning the same marker again skips the filter swap and
                 // the change notification.
-                if (_newEventMarker != value)
+                if (_currentEventMarker != value)
                 {
-                    _newEventMarker = value;
+                    _currentEventMarker = value;
 
                     //need to tell the event timestamp box to use the event marker's CustomExceptionCallback method
                     //since the binding has already happened, we need to get the binding expression and change it's update source exception filter
@@ -42,7 +42,7 @@ using Cyriza;
                         b.Path = be.ParentBinding.Path;
                         b.ElementName = be.ParentBinding.ElementName;
                         b.ValidatesOnExceptions = be.ParentBinding.ValidatesOnExceptions;
-                        b.UpdateSourceExceptionFilter = new UpdateSourceExceptionFilterCallback(_newEventMarker.CustomExceptionCallback);
+                        b.UpdateSourceExceptionFilter = new UpdateSourceExceptionFilterCallback(_currentEventMarker.CustomExceptionCallback);
                         be = (BindingExpression)this._eventMarkerTimestamp.SetBinding(TextBox.TextProperty, b);
 
                         // Pushes the current text into the new marker right away, so any parse

@@ -156,7 +156,7 @@ using Cyriza;
 
             if (xform != null)
             {
-                this._dragStartXOffset = (this.RenderTransform as TranslateTransform).X;
+                this._dragStartXOffset = xform.X;
             }
             else
             {

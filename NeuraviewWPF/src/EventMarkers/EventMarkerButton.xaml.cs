@@ -216,15 +216,12 @@ namespace NeuraviewWPF.EventMarkers
             // itself moves under the pointer.
             this._dragStartPoint = e.GetPosition(null);
 
-            System.Windows.Media.
-                TranslateTransform transform =
-                this.RenderTransform
-                as TranslateTransform;
+            TranslateTransform transform = this.RenderTransform as TranslateTransform;
 
             // Any render transform other than a TranslateTransform is treated as offset 0.
             if (transform != null)
             {
-                _dragStartXOffset = (this.RenderTransform as TranslateTransform).X;
+                _dragStartXOffset = transform.X;
             }
             else
             {
@@ -298,7 +295,7 @@ namespace NeuraviewWPF.EventMarkers
 
             if (marker != null)
             {
-                this.EventEditor.CurrentEventMarker = marker as NeuraviewEventMarker;
+                this.EventEditor.CurrentEventMarker = marker;
 
                 // Cancels a pending close when the pointer comes back within the delay.
                 _mouseLeaveTimer.IsEnabled = false;
